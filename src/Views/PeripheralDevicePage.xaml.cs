@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace HWiNFO_Monitor.Views;
+
+public partial class PeripheralDevicePage : UserControl
+{
+    /// <summary>
+    /// Only loads the XAML; the view is an empty Grid.
+    /// </summary>
+    public PeripheralDevicePage()
+    {
+        InitializeComponent();
+    }
+}

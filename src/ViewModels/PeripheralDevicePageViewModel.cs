@@ -1,6 +1,4 @@
-using DryIoc;
 using HWiNFO_Monitor.Services.CommProtocol;
-using HWiNFO_Monitor.Services.DataToString;
 using HWiNFO_Monitor.Services.DeviceINFO;
 using HWiNFO_Monitor.Services.OTA;
 using HWiNFO_Monitor.Services.USB;

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Input;
 using HWiNFO_Monitor.ViewModels;
-using HWiNFO_Monitor.Services.Settings;
+using HWiNFO_Monitor.Models.Enums;
 
 namespace HWiNFO_Monitor.Views;
 

@@ -1,5 +1,3 @@
-using ComputerInfo = HWiNFO_Monitor.Models.Enums.ComputerInfo_Enums;
-
 namespace HWiNFO_Monitor.Models.Hardware
 {
     /// <summary>

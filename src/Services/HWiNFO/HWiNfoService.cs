@@ -9,7 +9,6 @@ using System.Windows;
 using HWiNFO_Monitor.Models.Hardware;
 using HWiNFO_Monitor.Models.Sensors;
 using HWinfo_SDK;
-using HWinfo_SDK.Models;
 
 namespace HWiNFO_Monitor.Services.HWiNFO
 {

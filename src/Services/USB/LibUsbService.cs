@@ -1,6 +1,5 @@
 using HWiNFO_Monitor.Services.USB;
 using LibUsbDotNet;
-using LibUsbDotNet.Info;
 using LibUsbDotNet.Main;
 using System;
 using System.Management;

@@ -6,7 +6,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using Prism.Navigation.Regions;
+using HWiNFO_Monitor.Services;
 using HWiNFO_Monitor.Services.HWiNFO;
+using HWiNFO_Monitor.Services.OTA;
+using HWiNFO_Monitor.Services.UpdateService;
+using HWiNFO_Monitor.Services.USB;
 using HWiNFO_Monitor.Views;
 using System.Linq;
 
@@ -25,6 +29,23 @@ public partial class App
         // 不使用Prism的Shell机制，直接返回null
         // 我们将在OnInitialized中手动设置窗口
         return null;
+    }
+
+    protected override void RegisterTypes(IContainerRegistry containerRegistry)
+    {
+        containerRegistry.RegisterSingleton<IHWiNfoService, HWiNfoService>();
+        containerRegistry.RegisterSingleton<ISensorDataService, SensorDataService>();
+        containerRegistry.RegisterSingleton<ISettingService, SettingService>();
+        containerRegistry.RegisterSingleton<IUpdateService, UpdateService>();
+        containerRegistry.RegisterSingleton<IUsbService, CdcSerialService>();
+        containerRegistry.RegisterSingleton<IOtaService, OtaService>();
+
+        // The three data pages bind to ISensorDataService itself.
+        containerRegistry.RegisterForNavigation<MainMonitorPage, ISensorDataService>("MonitorView");
+        containerRegistry.RegisterForNavigation<PCInfoPage, ISensorDataService>("PCInfoView");
+        containerRegistry.RegisterForNavigation<DeviceInfoPage, ISensorDataService>("DeviceInfoView");
+        containerRegistry.RegisterForNavigation<PeripheralDevicePage>("PeripheralDeviceView");
+        containerRegistry.RegisterForNavigation<SettingPage>("SettingView");
     }
 
     private Window? _splashWindow;

@@ -480,7 +480,7 @@ namespace HWiNFO_Monitor.Services.USB
 
         private void OnConnectionChanged(bool isConnected)
         {
-            ConnectionChanged?.Invoke(this, new DeviceConnectionEventArgs(IsConnected));
+            ConnectionChanged?.Invoke(this, new DeviceConnectionEventArgs(isConnected));
         }
 
         private void OnDataReceived(byte[] data)

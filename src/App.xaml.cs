@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using Prism.Navigation.Regions;
 using HWiNFO_Monitor.Services;
+using HWiNFO_Monitor.Services.CommProtocol;
+using HWiNFO_Monitor.Services.DeviceINFO;
 using HWiNFO_Monitor.Services.HWiNFO;
 using HWiNFO_Monitor.Services.OTA;
 using HWiNFO_Monitor.Services.UpdateService;
@@ -38,6 +40,8 @@ public partial class App
         containerRegistry.RegisterSingleton<ISettingService, SettingService>();
         containerRegistry.RegisterSingleton<IUpdateService, UpdateService>();
         containerRegistry.RegisterSingleton<IUsbService, CdcSerialService>();
+        containerRegistry.RegisterSingleton<ICommProtocolService, CommProtocolService>();
+        containerRegistry.RegisterSingleton<IDeviceInfoService, DeviceInfoService>();
         containerRegistry.RegisterSingleton<IOtaService, OtaService>();
 
         // The three data pages bind to ISensorDataService itself.
@@ -161,6 +165,11 @@ public partial class App
         _ = Task.Run(async () =>
         {
             _hwiNfoService = Container.Resolve<IHWiNfoService>();
+
+            // The link to the display starts once, whether or not the SDK initializes; the
+            // protocol service subscribes to the transport before it connects.
+            Container.Resolve<ICommProtocolService>();
+            _ = Container.Resolve<IUsbService>().InitializeAsync();
 
             // On failure the main window still opens, without data, and the warning is shown after
             // it.

@@ -5,7 +5,7 @@ namespace HWiNFO_Monitor.Views;
 public partial class SettingPage : UserControl
 {
     /// <summary>
-    /// Only loads the XAML; the view is an empty Grid.
+    /// Only loads the XAML; its bindings read the DataContext set by navigation.
     /// </summary>
     public SettingPage()
     {

@@ -27,9 +27,6 @@ public interface INavigationAware
 
 public class NavigationContext
 {
-    public NavigationContext(string target) => Target = target;
-
-    public string Target { get; }
 }
 
 public class RegionManager : IRegionManager
@@ -111,7 +108,7 @@ public class RegionManager : IRegionManager
             return;
         }
         if (!_container.NavigationTargets.TryGetValue(target, out var viewType)) return;
-        var context = new NavigationContext(target);
+        var context = new NavigationContext();
         var views = _regionViews[host];
         var view = views.FirstOrDefault(v => v.GetType() == viewType &&
             (v.DataContext is not INavigationAware aware || aware.IsNavigationTarget(context)));

@@ -4,7 +4,7 @@ using HWiNFO_Monitor.Services.HWiNFO;
 namespace HWiNFO_Monitor.Tests;
 
 /// <summary>
-/// The monitor section needs WPF and ends the parse here, so only the sections before it are
+/// The monitor section needs Windows and ends the parse here, so only the sections before it are
 /// checked.
 /// </summary>
 public class PcInfoTests
@@ -78,6 +78,29 @@ public class PcInfoTests
         Assert.Equal((0, 0), (info.Cpu.PCores, info.Cpu.ECores));
         Assert.Equal(("超威半导体", GPU_TYPE.GPU_TYPE_INTEGRATED), (info.Gpu.Manufacturer, info.Gpu.EGpuType));
         Assert.Equal("N/A", info.Motherboard.Model);
+    }
+
+    [Fact]
+    public void Parse_WithoutACoreCount_GoesOnToTheLaterSections()
+    {
+        var info = Parse(
+            "<CPU><SubNode>" + Prop("Processor Name", "Intel Core i5") + "</SubNode></CPU>" +
+            "<VIDEO><SubNode>" + Prop("Video Card", "Intel UHD Graphics") + "</SubNode></VIDEO>");
+
+        Assert.Equal(("Intel Core i5", 0), (info.Cpu.Name, info.Cpu.CoreNum));
+        Assert.Equal("Intel UHD Graphics", info.Gpu.Name);
+    }
+
+    [Fact]
+    public void ChangedField_NamesItsProperty()
+    {
+        var cpu = new CpuInfo();
+        var names = new List<string?>();
+        cpu.PropertyChanged += (_, e) => names.Add(e.PropertyName);
+
+        cpu.Name = "Intel Core i5";
+
+        Assert.Equal(new[] { "Name" }, names);
     }
 
     [Fact]

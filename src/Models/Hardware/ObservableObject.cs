@@ -12,7 +12,7 @@ namespace HWiNFO_Monitor.Models.Hardware
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        protected bool SetField<T>(ref T field, T value, string? propertyName = null)
+        protected bool SetField<T>(ref T field, T value, [CallerMemberName] string? propertyName = null)
         {
             // An unchanged value, by T's default comparer, returns false and raises no event.
             if (EqualityComparer<T>.Default.Equals(field, value)) return false;

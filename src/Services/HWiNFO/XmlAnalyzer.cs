@@ -21,6 +21,9 @@ internal class XmlAnalyzer
     [DllImport("User32.dll", EntryPoint = "GetDC")]
     public static extern IntPtr GetDC(IntPtr hWnd);
 
+    [DllImport("User32.dll", EntryPoint = "ReleaseDC")]
+    public static extern int ReleaseDC(IntPtr hWnd, IntPtr hDc);
+
     public void Parse(string filePath)
     {
         try
@@ -179,7 +182,7 @@ internal class XmlAnalyzer
             TDP = tdp,
             PhysicalCores = pCores + "(" + pCoresDetailStr + ")",
             LogicalCores = lCores + "(" + lCoresDetailStr + ")",
-            CoreNum = Convert.ToInt32(pCores),
+            CoreNum = int.TryParse(pCores, out var coreNum) ? coreNum : 0,
             PCores = numPerfCores,
             ECores = numEfficientCores,
             CpuType = cpuType
@@ -354,10 +357,13 @@ internal class XmlAnalyzer
         var monitorName = GetSubNodePropertyDescription(monitor, "Monitor Name (Manuf)");
         var manufactureDate =
             FormatMatchYearWeek(GetSubNodePropertyDescription(monitor, "Date Of Manufacture"));
-        // These WPF values are in device-independent units, not raw pixels.
-        var widthPixel = SystemParameters.PrimaryScreenWidth;
-        var heightPixel = SystemParameters.PrimaryScreenHeight;
-        var refreshRateActive = GetDeviceCaps(GetDC(GetDesktopWindow()), 116);
+        // DESKTOPHORZRES (118) and DESKTOPVERTRES (117) are real pixels, whatever the scaling;
+        // VREFRESH is 116. The device context is released once read.
+        var desktopDc = GetDC(GetDesktopWindow());
+        var widthPixel = GetDeviceCaps(desktopDc, 118);
+        var heightPixel = GetDeviceCaps(desktopDc, 117);
+        var refreshRateActive = GetDeviceCaps(desktopDc, 116);
+        ReleaseDC(GetDesktopWindow(), desktopDc);
         var refreshRateRange = GetSubNodePropertyDescription(monitor, "Vertical Frequency");
         var verticalSizeCm = GetSubNodePropertyDescription(monitor, "Max. Vertical Size");
         var horizontalSizeCm = GetSubNodePropertyDescription(monitor, "Max. Horizontal Size");
@@ -367,7 +373,9 @@ internal class XmlAnalyzer
 
         // For example, 60 cm by 34 cm is 23.6 by 13.4 inches, which gives a diagonal of 27.1 and
         // is shown as 27.
-        var sizeInch = CalculateDiagonal(Convert.ToDouble(horizontalSizeNum), Convert.ToDouble(verticalSizeNum));
+        // A size that is missing ("N/A") counts as 0 instead of ending the parse.
+        var sizeInch = CalculateDiagonal(double.TryParse(horizontalSizeNum, out var widthCm) ? widthCm : 0,
+            double.TryParse(verticalSizeNum, out var heightCm) ? heightCm : 0);
 
         HardwareInfo.Monitor = new MonitorInfo
         {

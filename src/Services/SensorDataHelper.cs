@@ -289,14 +289,13 @@ namespace HWiNFO_Monitor.Services
             public HashSet<SensorKey> TargetCache => _gpuPowerKeysCache;
             public bool IsMatch(SensorKey key)
             {
-                // Both "GPU Power" and "GPU Power Maximum" go into one set. GetSensorReadingData
-                // keeps whichever key comes last in the loop, so the set's enumeration order
-                // decides which one is reported.
+                // Only the current "GPU Power" counts; "GPU Power Maximum" is a peak, not the
+                // present draw.
                 return key.Type == Models.Enums.HWinfo_SensorDefs.EREADING_TYPE.READING_POWER
                     && key.SensorLocation == Models.Enums.HWinfo_SensorDefs.ESENSOR_LOCATION.SENSOR_LOC_GPU
                     && key.SensorIndex == 0
                     && key.ReadingLocation == Models.Enums.HWinfo_SensorDefs.EREADING_LOCATION.READING_LOC_PACKAGE
-                    && (key.ReadingName == "GPU Power" || key.ReadingName == "GPU Power Maximum");
+                    && key.ReadingName == "GPU Power";
             }
         }
 

@@ -54,6 +54,8 @@ public class LiveReadingsTests
         Add(ESENSOR_LOCATION.SENSOR_LOC_GPU, EREADING_LOCATION.READING_LOC_GPU_CORE, "GPU Clock", EREADING_TYPE.READING_CLOCK, 2475, "MHz");
         Add(ESENSOR_LOCATION.SENSOR_LOC_GPU, 0, "GPU Fan1", EREADING_TYPE.READING_FAN, 1500, "RPM");
         Add(ESENSOR_LOCATION.SENSOR_LOC_GPU, 0, "GPU Fan", EREADING_TYPE.READING_FAN, 40, "%");
+        Add(ESENSOR_LOCATION.SENSOR_LOC_GPU, EREADING_LOCATION.READING_LOC_PACKAGE, "GPU Power", EREADING_TYPE.READING_POWER, 180, "W");
+        Add(ESENSOR_LOCATION.SENSOR_LOC_GPU, EREADING_LOCATION.READING_LOC_PACKAGE, "GPU Power Maximum", EREADING_TYPE.READING_POWER, 320, "W");
         Add(ESENSOR_LOCATION.SENSOR_LOC_GPU, EREADING_LOCATION.READING_LOC_MEMORY, "GPU Memory Usage", EREADING_TYPE.READING_USAGE, 23, "%");
         Add(ESENSOR_LOCATION.SENSOR_LOC_SYSTEM, EREADING_LOCATION.READING_LOC_MEMORY, "Physical Memory Load", EREADING_TYPE.READING_OTHER, 64, "%");
         Add(ESENSOR_LOCATION.SENSOR_LOC_DISK, 0, "Total Activity", EREADING_TYPE.READING_USAGE, 7, "%", sensorName2: "SN-1");
@@ -92,6 +94,17 @@ public class LiveReadingsTests
         Assert.Equal(7, sensors.DiskLoad.Value);
         Assert.Equal((12.5, "KB/s"), (sensors.NetUpload.Value, sensors.NetUpload.Unit));
         Assert.Equal(340, sensors.NetDownload.Value);
+    }
+
+    [Fact]
+    public void GpuPower_IsTheCurrentDrawNotTheMaximum()
+    {
+        var maximumOnly = new DynamicSensorData();
+        foreach (var (key, reading) in Data.AllReadings.Where(r => r.Key.ReadingName == "GPU Power Maximum"))
+            maximumOnly.AllReadings[key] = reading;
+
+        Assert.Equal(180, SensorDataHelper.GetSensorReadingData(Data, EDEVICE_TYPE.DEVICE_TYPE_GPU_POWER).Value);
+        Assert.Equal(0, SensorDataHelper.GetSensorReadingData(maximumOnly, EDEVICE_TYPE.DEVICE_TYPE_GPU_POWER).Value);
     }
 
     [Fact]

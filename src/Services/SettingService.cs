@@ -10,10 +10,10 @@ namespace HWiNFO_Monitor.Services
     public class SettingService : ISettingService
     {
         /// <summary>
-        /// This is a relative path, so the file is read and written in the process's current
-        /// directory rather than next to the executable.
+        /// Kept next to the executable, so a start from the Run entry, whose current directory is
+        /// elsewhere, finds the same file.
         /// </summary>
-        private const string SettingsFile = "setting.json";
+        private static readonly string SettingsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "setting.json");
 
         /// <summary>
         /// This is the per-user Run key under HKCU, so writing it needs no elevation.

@@ -4,27 +4,27 @@ using HWiNFO_Monitor.Services;
 namespace HWiNFO_Monitor.Tests;
 
 /// <summary>
-/// SettingService keeps setting.json in the current directory; each test runs in a fresh one. The
-/// registry part is Windows-only and its failure is swallowed.
+/// SettingService keeps setting.json next to the executable, here the test folder; each test
+/// removes it. The registry part is Windows-only and its failure is swallowed.
 /// </summary>
 public class SettingsTests : IDisposable
 {
+    private readonly string _settingsFile = Path.Combine(AppContext.BaseDirectory, "setting.json");
     private readonly string _previousDirectory = Directory.GetCurrentDirectory();
-    private readonly string _directory = Directory.CreateTempSubdirectory("settings-").FullName;
-
-    public SettingsTests() => Directory.SetCurrentDirectory(_directory);
 
     public void Dispose()
     {
         Directory.SetCurrentDirectory(_previousDirectory);
-        Directory.Delete(_directory, true);
+        File.Delete(_settingsFile);
     }
 
     [Fact]
-    public void SavedSettings_AreLoadedByANewService()
+    public void SavedSettings_AreLoadedByANewService_FromAnyCurrentDirectory()
     {
         var service = new SettingService { AutoStart = true, CloseAction = CloseAction.MinimizeToTray };
         service.SaveSettings();
+        // A start from the Run entry has another current directory.
+        Directory.SetCurrentDirectory(Path.GetTempPath());
 
         var loaded = new SettingService();
 
@@ -34,7 +34,7 @@ public class SettingsTests : IDisposable
     [Fact]
     public void UnreadableFile_GivesDefaults()
     {
-        File.WriteAllText("setting.json", "{ not json");
+        File.WriteAllText(_settingsFile, "{ not json");
 
         var loaded = new SettingService();
 

@@ -63,8 +63,18 @@ namespace HWiNFO_Monitor.Services.HWiNFO
                 Dispose(true);
                 return false;
             }
-            LoadStaticHardwareInfo();
-            BuildSensorCache();
+            try
+            {
+                LoadStaticHardwareInfo();
+                BuildSensorCache();
+            }
+            catch (Exception)
+            {
+                // A report that cannot be made or read fails the start like the SDK itself.
+                Status = InitializationStatus.Failed;
+                Dispose(true);
+                return false;
+            }
             _isInitialized = true;
             Status = InitializationStatus.Succeeded;
             return true;
@@ -111,15 +121,21 @@ namespace HWiNFO_Monitor.Services.HWiNFO
 
         private void LoadStaticHardwareInfo()
         {
-            // The report is written to the working directory and deleted once parsed. A failed
-            // delete is ignored.
-            const string reportFile = "XmlReport.xml";
-            _hwiNfoManager.GenerateReport(reportFile);
-            var analyzer = new XmlAnalyzer();
-            analyzer.Parse("XmlReport.xml");
-            StaticInfo = analyzer.HardwareInfo;
-            IsStaticInfoInitialized = true;
-            try { File.Delete(reportFile); } catch { }
+            // The report is written next to the executable and deleted once parsed, or when
+            // that fails. A failed delete is ignored.
+            var reportFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "XmlReport.xml");
+            try
+            {
+                _hwiNfoManager.GenerateReport(reportFile);
+                var analyzer = new XmlAnalyzer();
+                analyzer.Parse(reportFile);
+                StaticInfo = analyzer.HardwareInfo;
+                IsStaticInfoInitialized = true;
+            }
+            finally
+            {
+                try { File.Delete(reportFile); } catch { }
+            }
             Application.Current.Dispatcher.Invoke(() =>
             {
                 StaticInfoUpdated?.Invoke(StaticInfo);
@@ -141,13 +157,13 @@ namespace HWiNFO_Monitor.Services.HWiNFO
                         var newKeys = new HashSet<SensorKey>(
                             data.Select(r => new SensorKey(r))
                         );
-                        // Keys missing from this read are removed from the current front buffer,
-                        // which becomes the back buffer after the swap.
-                        var staleKeys = SensorData.AllReadings.Keys
+                        // Keys missing from this read are removed from the back buffer, which
+                        // becomes the front buffer after the swap.
+                        var staleKeys = bufferData.AllReadings.Keys
                                                   .Except(newKeys)
                                                   .ToList();
                         foreach (var key in staleKeys)
-                            SensorData.AllReadings
+                            bufferData.AllReadings
                                 .TryRemove(key, out _);
                         foreach (var reading in data)
                         {
@@ -220,11 +236,13 @@ namespace HWiNFO_Monitor.Services.HWiNFO
         protected virtual void Dispose(bool disposing)
         {
             // A repeat call does nothing, and the manager is released whatever the value of
-            // disposing.
+            // disposing. A running refresh loop is cancelled first, so no later tick reads from
+            // the released manager.
             if (_isDisposed)
                 return;
             if (disposing)
             {
+                _refreshCts?.Cancel();
                 _refreshCts?.Dispose();
             }
             try 

@@ -220,12 +220,21 @@ public partial class App
                 
                 RegionManager.UpdateRegions();
             });
-        });
+        }).ContinueWith(t => Application.Current.Dispatcher.Invoke(() =>
+        {
+            // A start that throws says why and exits, instead of leaving the splash open.
+            System.Windows.MessageBox.Show(
+                $"启动失败: {t.Exception!.GetBaseException().Message}",
+                "错误",
+                MessageBoxButton.OK,
+                MessageBoxImage.Error);
+            Shutdown();
+        }), TaskContinuationOptions.OnlyOnFaulted);
     }
     
     /// <summary>
-    /// Region names must match RegionName in MainWindow.xaml. Any exception is swallowed, leaving
-    /// the regions empty.
+    /// Region names must match RegionName in MainWindow.xaml. An exception is logged and leaves the
+    /// regions empty.
     /// </summary>
     private void InitializeRegions(MainWindow shell)
     {
@@ -241,8 +250,9 @@ public partial class App
             regionManager.RegisterViewWithRegion("MenuRegion", typeof(MenuControl));
             regionManager.RequestNavigate("ContentRegion", "MonitorView");
         }
-        catch
+        catch (Exception ex)
         {
+            Debug.WriteLine($"初始化区域时发生错误: {ex}");
         }
     }
 

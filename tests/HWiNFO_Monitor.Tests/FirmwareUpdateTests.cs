@@ -81,6 +81,9 @@ public class FirmwareUpdateTests : IDisposable
 
         Assert.False(await Load(file));
         Assert.Equal(OtaStatus.Error, _status[^1].Status);
+        // Nothing of the refused package is left to upgrade from.
+        Assert.False(await _ota.StartOtaUpgradeAsync());
+        Assert.Empty(_display.Firmware);
     }
 
     [Theory]

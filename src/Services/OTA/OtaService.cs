@@ -29,6 +29,8 @@ namespace HWiNFO_Monitor.Services.OTA
 
         public async Task<bool> LoadBinFileAsync(string filePath)
         {
+            // A load that fails leaves no package behind, so an upgrade cannot start from it.
+            var isLoaded = false;
             try
             {
                 // 安全验证：检查文件是否存在
@@ -102,12 +104,17 @@ namespace HWiNFO_Monitor.Services.OTA
 
                 OnStatusChanged($"安全验证通过: {_packageInfo.DeviceName} " +
                     $"v{_packageInfo.Version}", OtaStatus.Ready);
+                isLoaded = true;
                 return true;
             }
             catch (Exception ex)
             {
                 OnStatusChanged($"加载失败{ex.Message}", OtaStatus.Error);
                 return false;
+            }
+            finally
+            {
+                if (!isLoaded) _packageInfo = null;
             }
         }
         /// <summary>

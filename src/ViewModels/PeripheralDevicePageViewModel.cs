@@ -109,11 +109,13 @@ namespace HWiNFO_Monitor.ViewModels
         {
             // Stop clears the start time, so a tick already queued when the timer stops leaves the
             // displayed text unchanged.
-            if (_otaStartTime.HasValue)
+            // Read once, as the UI thread may clear it between the check and the read.
+            var otaStartTime = _otaStartTime;
+            if (otaStartTime.HasValue)
             {
                 // Elapsed is measured from wall-clock time, not counted ticks, so a late or
                 // skipped tick does not drift; 75 seconds shows as 01:15.
-                var elapsed = DateTime.Now - _otaStartTime.Value;
+                var elapsed = DateTime.Now - otaStartTime.Value;
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     // The mm:ss format wraps after 59:59 because hours are not shown.
@@ -215,10 +217,12 @@ namespace HWiNFO_Monitor.ViewModels
 
                 switch (e.Status)
                 {
-                    // On error the timer stops but IsUpgrading and the commands are left as they
-                    // were.
+                    // An error ends the upgrade, so start is offered again for a retry.
                     case OtaStatus.Error:
+                        IsUpgrading = false;
                         StopOtaTimer();
+                        StartOtaCommand.RaiseCanExecuteChanged();
+                        CancelOtaCommand.RaiseCanExecuteChanged();
                         break;
                     case OtaStatus.Completed:
                         ProgressPercentage = 100;

@@ -64,6 +64,8 @@ namespace HWiNFO_Monitor.Services.USB
             {
                 try
                 {
+                    // A reconnect that was pending when the service was disposed starts nothing.
+                    if (_disposed) return false;
                     StopDeviceMonitoring();
                     StopPolling();
 
@@ -110,7 +112,7 @@ namespace HWiNFO_Monitor.Services.USB
                     // 设备存在，如果当前未连接则尝试重新连接
                     if (!IsConnected)
                     {
-                        Task.Delay(1000).ContinueWith(_ => { TryConnectToDevice(); });
+                        Task.Delay(1000).ContinueWith(_ => { lock (_syncLock) TryConnectToDevice(); });
                     }
                 }
                 else
@@ -142,8 +144,17 @@ namespace HWiNFO_Monitor.Services.USB
             }
         }
 
+        /// <summary>
+        /// Callers hold _syncLock, so two attempts never build ports at once, and none opens a
+        /// port once the service is disposed.
+        /// </summary>
         private bool TryConnectToDevice()
         {
+            if (_disposed)
+            {
+                return false;
+            }
+
             if (IsConnected)
             {
                 return true;
@@ -279,10 +290,11 @@ namespace HWiNFO_Monitor.Services.USB
 
                 // Searches PnP entities of this class GUID. The watcher query filters on the same
                 // GUID.
-                var searcher = new ManagementObjectSearcher(
+                using var searcher = new ManagementObjectSearcher(
                     $"SELECT * FROM Win32_PnPEntity WHERE ClassGuid='{{4d36e978-e325-11ce-bfc1-08002be10318}}'");
+                using var devices = searcher.Get();
 
-                foreach (ManagementBaseObject device in searcher.Get())
+                foreach (ManagementBaseObject device in devices)
                 {
                     string deviceId = device["DeviceID"]?.ToString() ?? "";
                     string name = device["Name"]?.ToString() ?? "";
@@ -364,7 +376,7 @@ namespace HWiNFO_Monitor.Services.USB
                 {
                     case "__InstanceCreationEvent":
                         // 延迟检查确保设备完全就绪
-                        Task.Delay(1000).ContinueWith(_ => TryConnectToDevice());
+                        Task.Delay(1000).ContinueWith(_ => { lock (_syncLock) TryConnectToDevice(); });
                         break;
 
                     case "__InstanceDeletionEvent":
@@ -375,7 +387,7 @@ namespace HWiNFO_Monitor.Services.USB
 
                     case "__InstanceModificationEvent":
                         // 设备状态改变
-                        Task.Delay(1000).ContinueWith(_ => TryConnectToDevice());
+                        Task.Delay(1000).ContinueWith(_ => { lock (_syncLock) TryConnectToDevice(); });
                         break;
                 }
             }
@@ -493,12 +505,15 @@ namespace HWiNFO_Monitor.Services.USB
         /// </summary>
         public void Dispose()
         {
-            if (_disposed) return;
+            lock (_syncLock)
+            {
+                if (_disposed) return;
 
-            _disposed = true;
-            StopDeviceMonitoring();
-            StopPolling();
-            CleanupResources();
+                _disposed = true;
+                StopDeviceMonitoring();
+                StopPolling();
+                CleanupResources();
+            }
         }
     }
 }

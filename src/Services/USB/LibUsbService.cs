@@ -74,10 +74,11 @@ namespace HWiNFO_Monitor.Services.USB
             try
             {
                 // 使用ManagementObjectSearcher查询所有USB设备
-                var searcher = new ManagementObjectSearcher(
+                using var searcher = new ManagementObjectSearcher(
                     "SELECT * FROM Win32_USBHub");
+                using var usbDevices = searcher.Get();
 
-                foreach (ManagementBaseObject usbDevice in searcher.Get())
+                foreach (ManagementBaseObject usbDevice in usbDevices)
                 {
                     string deviceId = usbDevice["DeviceID"]?.ToString();
                     string name = usbDevice["Name"]?.ToString();
@@ -179,9 +180,15 @@ namespace HWiNFO_Monitor.Services.USB
         private bool TryConnectToDevice()
         {
             // The lock makes connect attempts from the watcher and Initialize run one at a time.
-            // The IsConnected check lets a later attempt return true without reopening.
+            // The IsConnected check lets a later attempt return true without reopening. Once
+            // disposed, nothing is opened again.
             lock (_syncLock)
             {
+                if (_disposed)
+                {
+                    return false;
+                }
+
                 if (IsConnected)
                 {
                     return true;
@@ -279,7 +286,8 @@ namespace HWiNFO_Monitor.Services.USB
             // DataReceived events.
             byte[] buffer = new byte[64];
 
-            while (!_shouldStop)
+            // A reconnect starts a new thread and clears _shouldStop; a thread it replaced ends.
+            while (!_shouldStop && Thread.CurrentThread == _readThread)
             {
                 try
                 {

@@ -112,7 +112,7 @@ namespace HWiNFO_Monitor.Services.USB
                     // 设备存在，如果当前未连接则尝试重新连接
                     if (!IsConnected)
                     {
-                        Task.Delay(1000).ContinueWith(_ => { lock (_syncLock) TryConnectToDevice(); });
+                        Task.Delay(1000).ContinueWith(_ => { TryConnectToDevice(); });
                     }
                 }
                 else
@@ -145,64 +145,67 @@ namespace HWiNFO_Monitor.Services.USB
         }
 
         /// <summary>
-        /// Callers hold _syncLock, so two attempts never build ports at once, and none opens a
-        /// port once the service is disposed.
+        /// Runs under _syncLock, so two attempts never build ports at once, and none opens a port
+        /// once the service is disposed.
         /// </summary>
         private bool TryConnectToDevice()
         {
-            if (_disposed)
+            lock (_syncLock)
             {
-                return false;
-            }
-
-            if (IsConnected)
-            {
-                return true;
-            }
-
-            try
-            {
-                string comPort = FindComPortByVidPid(VendorID, ProductID);
-
-                if (string.IsNullOrEmpty(comPort))
+                if (_disposed)
                 {
                     return false;
                 }
 
-                // Opens at 115200 baud, 8 data bits, no parity, no flow control. DTR and RTS are
-                // left deasserted on open.
-                _serialPort = new SerialPort(comPort)
+                if (IsConnected)
                 {
-                    BaudRate = 115200,
-                    Parity = Parity.None,
-                    DataBits = 8,
-                    Handshake = Handshake.None,
-                    ReadTimeout = 1000,
-                    WriteTimeout = 1000,
-                    DtrEnable = false,
-                    RtsEnable = false
-                };
+                    return true;
+                }
 
-                _serialPort.DataReceived += SerialPort_DataReceived;
-                _serialPort.ErrorReceived += SerialPort_ErrorReceived;
+                try
+                {
+                    string comPort = FindComPortByVidPid(VendorID, ProductID);
 
-                _serialPort.Open();
+                    if (string.IsNullOrEmpty(comPort))
+                    {
+                        return false;
+                    }
 
-                // Drops anything buffered before this connection so the first read and write start
-                // from empty buffers.
-                _serialPort.DiscardInBuffer();
-                _serialPort.DiscardOutBuffer();
+                    // Opens at 115200 baud, 8 data bits, no parity, no flow control. DTR and RTS are
+                    // left deasserted on open.
+                    _serialPort = new SerialPort(comPort)
+                    {
+                        BaudRate = 115200,
+                        Parity = Parity.None,
+                        DataBits = 8,
+                        Handshake = Handshake.None,
+                        ReadTimeout = 1000,
+                        WriteTimeout = 1000,
+                        DtrEnable = false,
+                        RtsEnable = false
+                    };
 
-                // A successful open resets the retry budget that TryReconnect counts against.
-                _reTryCount = 0;
-                OnConnectionChanged(true);
-                return true;
-            }
-            catch (Exception)
-            {
-                // Tears down a half-built port, so afterwards _serialPort is either open or null.
-                CleanupResources();
-                return false;
+                    _serialPort.DataReceived += SerialPort_DataReceived;
+                    _serialPort.ErrorReceived += SerialPort_ErrorReceived;
+
+                    _serialPort.Open();
+
+                    // Drops anything buffered before this connection so the first read and write start
+                    // from empty buffers.
+                    _serialPort.DiscardInBuffer();
+                    _serialPort.DiscardOutBuffer();
+
+                    // A successful open resets the retry budget that TryReconnect counts against.
+                    _reTryCount = 0;
+                    OnConnectionChanged(true);
+                    return true;
+                }
+                catch (Exception)
+                {
+                    // Tears down a half-built port, so afterwards _serialPort is either open or null.
+                    CleanupResources();
+                    return false;
+                }
             }
         }
 
@@ -376,7 +379,7 @@ namespace HWiNFO_Monitor.Services.USB
                 {
                     case "__InstanceCreationEvent":
                         // 延迟检查确保设备完全就绪
-                        Task.Delay(1000).ContinueWith(_ => { lock (_syncLock) TryConnectToDevice(); });
+                        Task.Delay(1000).ContinueWith(_ => TryConnectToDevice());
                         break;
 
                     case "__InstanceDeletionEvent":
@@ -387,7 +390,7 @@ namespace HWiNFO_Monitor.Services.USB
 
                     case "__InstanceModificationEvent":
                         // 设备状态改变
-                        Task.Delay(1000).ContinueWith(_ => { lock (_syncLock) TryConnectToDevice(); });
+                        Task.Delay(1000).ContinueWith(_ => TryConnectToDevice());
                         break;
                 }
             }

@@ -249,7 +249,7 @@ namespace HWiNFO_Monitor.Services
                     Models.Enums.HWinfo_SensorDefs.EREADING_TYPE.READING_OTHER when
                         key.SensorLocation == Models.Enums.HWinfo_SensorDefs.ESENSOR_LOCATION.SENSOR_LOC_GPU &&
                         key.SensorIndex == 0 &&
-                        key.ReadingLocation == 0 =>
+                        key.ReadingLocation == Models.Enums.HWinfo_SensorDefs.EREADING_LOCATION.READING_LOC_UNKNOWN =>
                             key.ReadingName == "GPU Memory Usage",
 
                     _ => false
@@ -336,7 +336,7 @@ namespace HWiNFO_Monitor.Services
                 return key.Type == Models.Enums.HWinfo_SensorDefs.EREADING_TYPE.READING_FAN
                     && key.SensorLocation == Models.Enums.HWinfo_SensorDefs.ESENSOR_LOCATION.SENSOR_LOC_GPU
                     && key.SensorIndex == 0
-                    && key.ReadingLocation == 0
+                    && key.ReadingLocation == Models.Enums.HWinfo_SensorDefs.EREADING_LOCATION.READING_LOC_UNKNOWN
                     && (key.ReadingName == "GPU Fan1" || key.ReadingName == "GPU Fan");
             }
         }
@@ -446,7 +446,7 @@ namespace HWiNFO_Monitor.Services
                 // SensorName2.
                 return key.Type == Models.Enums.HWinfo_SensorDefs.EREADING_TYPE.READING_TEMP
                     && key.SensorLocation == Models.Enums.HWinfo_SensorDefs.ESENSOR_LOCATION.SENSOR_LOC_DISK
-                    && key.ReadingLocation == 0
+                    && key.ReadingLocation == Models.Enums.HWinfo_SensorDefs.EREADING_LOCATION.READING_LOC_UNKNOWN
                     && key.ReadingName == "Drive Temperature";
             }
         }
@@ -458,7 +458,7 @@ namespace HWiNFO_Monitor.Services
             {
                 return key.Type == Models.Enums.HWinfo_SensorDefs.EREADING_TYPE.READING_USAGE
                     && key.SensorLocation == Models.Enums.HWinfo_SensorDefs.ESENSOR_LOCATION.SENSOR_LOC_DISK
-                    && key.ReadingLocation == 0
+                    && key.ReadingLocation == Models.Enums.HWinfo_SensorDefs.EREADING_LOCATION.READING_LOC_UNKNOWN
                     && key.ReadingName == "Total Activity";
             }
         }
@@ -470,7 +470,7 @@ namespace HWiNFO_Monitor.Services
             {
                 return key.Type == Models.Enums.HWinfo_SensorDefs.EREADING_TYPE.READING_OTHER
                     && key.SensorLocation == Models.Enums.HWinfo_SensorDefs.ESENSOR_LOCATION.SENSOR_LOC_DISK
-                    && key.ReadingLocation == 0
+                    && key.ReadingLocation == Models.Enums.HWinfo_SensorDefs.EREADING_LOCATION.READING_LOC_UNKNOWN
                     && key.ReadingName == "Write Rate";
             }
         }
@@ -482,7 +482,7 @@ namespace HWiNFO_Monitor.Services
             {
                 return key.Type == Models.Enums.HWinfo_SensorDefs.EREADING_TYPE.READING_OTHER
                     && key.SensorLocation == Models.Enums.HWinfo_SensorDefs.ESENSOR_LOCATION.SENSOR_LOC_DISK
-                    && key.ReadingLocation == 0
+                    && key.ReadingLocation == Models.Enums.HWinfo_SensorDefs.EREADING_LOCATION.READING_LOC_UNKNOWN
                     && key.ReadingName == "Read Rate";
             }
         }
@@ -498,7 +498,7 @@ namespace HWiNFO_Monitor.Services
             {
                 return key.Type == Models.Enums.HWinfo_SensorDefs.EREADING_TYPE.READING_OTHER
                     && key.SensorLocation == Models.Enums.HWinfo_SensorDefs.ESENSOR_LOCATION.SENSOR_LOC_NETWORK
-                    && key.ReadingLocation == 0
+                    && key.ReadingLocation == Models.Enums.HWinfo_SensorDefs.EREADING_LOCATION.READING_LOC_UNKNOWN
                     && key.ReadingName == "Total DL";
             }
         }
@@ -510,7 +510,7 @@ namespace HWiNFO_Monitor.Services
             {
                 return key.Type == Models.Enums.HWinfo_SensorDefs.EREADING_TYPE.READING_OTHER
                     && key.SensorLocation == Models.Enums.HWinfo_SensorDefs.ESENSOR_LOCATION.SENSOR_LOC_NETWORK
-                    && key.ReadingLocation == 0
+                    && key.ReadingLocation == Models.Enums.HWinfo_SensorDefs.EREADING_LOCATION.READING_LOC_UNKNOWN
                     && key.ReadingName == "Total UP";
             }
         }
@@ -522,7 +522,7 @@ namespace HWiNFO_Monitor.Services
             {
                 return key.Type == Models.Enums.HWinfo_SensorDefs.EREADING_TYPE.READING_OTHER
                     && key.SensorLocation == Models.Enums.HWinfo_SensorDefs.ESENSOR_LOCATION.SENSOR_LOC_NETWORK
-                    && key.ReadingLocation == 0
+                    && key.ReadingLocation == Models.Enums.HWinfo_SensorDefs.EREADING_LOCATION.READING_LOC_UNKNOWN
                     && key.ReadingName == "Current DL rate";
             }
         }
@@ -534,7 +534,7 @@ namespace HWiNFO_Monitor.Services
             {
                 return key.Type == Models.Enums.HWinfo_SensorDefs.EREADING_TYPE.READING_OTHER
                     && key.SensorLocation == Models.Enums.HWinfo_SensorDefs.ESENSOR_LOCATION.SENSOR_LOC_NETWORK
-                    && key.ReadingLocation == 0
+                    && key.ReadingLocation == Models.Enums.HWinfo_SensorDefs.EREADING_LOCATION.READING_LOC_UNKNOWN
                     && key.ReadingName == "Current UP rate";
             }
         }
@@ -649,19 +649,19 @@ namespace HWiNFO_Monitor.Services
             // This is deferred LINQ, so the regex filter runs again on every call.
             var setClk = _cpuClkKeysCache.Where(key => _coreClkRegex.IsMatch(key.ReadingName));
 
-            var avgPCore = 0.0;
-            var countP = 0;
+            var clockSum = 0.0;
+            var count = 0;
 
             foreach (var k in setClk)
             {
                 if (allReadings.TryGetValue(k, out var reading))
                 {
-                    avgPCore += reading.Value;
-                    ++countP;
+                    clockSum += reading.Value;
+                    ++count;
                 }
             }
 
-            return countP > 0 ? avgPCore / countP : 0;
+            return count > 0 ? clockSum / count : 0;
         }
 
         /// <summary>
@@ -691,17 +691,17 @@ namespace HWiNFO_Monitor.Services
                 switch (type)
                 {
                     case CoreType.Performance:
-                        if (allReadings.TryGetValue(key, out var reading))
+                        if (allReadings.TryGetValue(key, out var pCoreReading))
                         {
-                            pCoreSum += reading.Value;
+                            pCoreSum += pCoreReading.Value;
                             ++countP;
                         }
                         break;
 
                     case CoreType.Efficient:
-                        if (allReadings.TryGetValue(key, out var reading1))
+                        if (allReadings.TryGetValue(key, out var eCoreReading))
                         {
-                            eCoreSum += reading1.Value;
+                            eCoreSum += eCoreReading.Value;
                             ++countE;
                         }
                         break;
@@ -766,10 +766,10 @@ namespace HWiNFO_Monitor.Services
                 }
                 else
                 {
-                    if (allReadings.TryGetValue(key, out var reading1))
+                    if (allReadings.TryGetValue(key, out var reading))
                     {
-                        value.Value = reading1.Value;
-                        value.Unit = reading1.Unit;
+                        value.Value = reading.Value;
+                        value.Unit = reading.Unit;
                     }
                 }
             }

@@ -1,7 +1,5 @@
 using System.Runtime.InteropServices;
-using System.Reflection;
 using System.Text.RegularExpressions;
-using System.Windows;
 using System.Xml;
 using System.Xml.Linq;
 using HWiNFO_Monitor.Models.Hardware;
@@ -195,12 +193,12 @@ internal class XmlAnalyzer
 
 
         var name = GetSubNodePropertyDescription(videoNode, "Video Card");
-        var gpuManu = FormatMatchGpuManuF(name);
+        var gpuManu = FormatMatchGpuManufacturer(name);
         var videoMemory = GetSubNodePropertyDescription(videoNode, "Video Memory");
         var videoMemoryNew = FormatMatchVideoMemory(videoMemory);
         var driverVersion = GetSubNodePropertyDescription(videoNode, "Driver Version");
         var driverDate = GetSubNodePropertyDescription(videoNode, "Driver Date");
-        var driverDateNew = FormatDateTransform1(driverDate);
+        var driverDateNew = FormatDriverDate(driverDate);
         var videoChipsetCodeName = GetSubNodePropertyDescription(videoNode, "Video Chipset Codename");
         var vBus = GetSubNodePropertyDescription(videoNode, "Video Bus");
         var type = GetSubNodePropertyDescription(videoNode, "GPU Type");
@@ -272,7 +270,7 @@ internal class XmlAnalyzer
         var manufacturer = GetNestedSubNodePropertyDescription(motherboardNode, motherboardPath,
             "Mainboard Manufacturer");
         // BIOS dates are month/day/year, for example "03/15/2023" becomes "2023-03-15".
-        var date = FormatDateTransform(GetPropertyDescription(motherboardNode, "BIOS Date"));
+        var date = FormatBiosDate(GetPropertyDescription(motherboardNode, "BIOS Date"));
         var version = GetPropertyDescription(motherboardNode, "BIOS Version");
         var pcie = GetPropertyDescription(motherboardNode, "PCI Express Version Supported");
         var pcieSlot = GetPropertyDescription(motherboardNode, "Motherboard Slots");
@@ -397,7 +395,7 @@ internal class XmlAnalyzer
         var maxSpeed = GetSubNodePropertyDescription(networkCardNode, "Maximum Link Speed");
         var driverVersion = GetSubNodePropertyDescription(networkCardNode, "Driver Version");
         var driverDate = GetSubNodePropertyDescription(networkCardNode, "Driver Date");
-        var driverDateNew = FormatDateTransform1(driverDate);
+        var driverDateNew = FormatDriverDate(driverDate);
 
         HardwareInfo.Network = new NetworkInfo
         {
@@ -447,9 +445,9 @@ internal class XmlAnalyzer
     {
         var widthInch = widthCm / 2.54;
         var heightInch = heightCm / 2.54;
-        var diagonlaInch = Math.Sqrt(Math.Pow(widthInch, 2) + Math.Pow(heightInch, 2));
+        var diagonalInch = Math.Sqrt(Math.Pow(widthInch, 2) + Math.Pow(heightInch, 2));
 
-        return Convert.ToInt32(diagonlaInch);
+        return Convert.ToInt32(diagonalInch);
     }
 
     /// <summary>
@@ -519,7 +517,7 @@ internal class XmlAnalyzer
         }
     }
 
-    private static string FormatMatchGpuManuF(string videoName)
+    private static string FormatMatchGpuManufacturer(string videoName)
     {
         var manufacturerDictionary = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
@@ -595,7 +593,7 @@ internal class XmlAnalyzer
         return date;
     }
 
-    private static string FormatDateTransform(string date)
+    private static string FormatBiosDate(string date)
     {
         if (date == "N/A") return date;
         var parts = date.Split(new[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
@@ -608,7 +606,7 @@ internal class XmlAnalyzer
         return $"{year}-{month}-{day}";
     }
 
-    private static string FormatDateTransform1(string date)
+    private static string FormatDriverDate(string date)
     {
         if (date == "N/A") return date;
         // For example, "15-Mar-2023" becomes "2023-03-15". Month abbreviations are matched

@@ -1,5 +1,3 @@
-using HWinfo = HWiNFO_Monitor.Models.Enums.HWinfo_SensorDefs;
-
 namespace HWiNFO_Monitor.Models.Hardware
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using HWiNFO_Monitor.Models.Enums;
 
 namespace HWiNFO_Monitor.Models.Sensors

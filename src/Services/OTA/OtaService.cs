@@ -330,7 +330,7 @@ namespace HWiNFO_Monitor.Services.OTA
             packageHeader.AddRange(packageBody);
 
             // 添加CRC32校验
-            var crc = SecurityAlgorithms.Crc32(0, packageBody, (int)packageBody.Length);
+            var crc = SecurityAlgorithms.Crc32(0, packageBody, packageBody.Length);
             packageHeader.AddRange(BitConverter.GetBytes(crc));
 
             return packageHeader.ToArray();
@@ -524,7 +524,7 @@ namespace HWiNFO_Monitor.Services.OTA
             for (int i = 0; i < len; i++)
             {
                 byte octet = buf[i];
-                crc = (uint)((crc >> 8) ^ crcTable[(crc & 0xFF) ^ octet]);
+                crc = (crc >> 8) ^ crcTable[(crc & 0xFF) ^ octet];
             }
             return ~crc;
         }

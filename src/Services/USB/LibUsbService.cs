@@ -1,4 +1,3 @@
-using HWiNFO_Monitor.Services.USB;
 using LibUsbDotNet;
 using LibUsbDotNet.Main;
 using System;
@@ -428,8 +427,8 @@ namespace HWiNFO_Monitor.Services.USB
                     if (_device.IsOpen)
                     {
                         // 使用正确方式释放接口
-                        var ud = _device as LibUsbDotNet.IUsbDevice;
-                        ud?.ReleaseInterface(0);
+                        var wholeDevice = _device as IUsbDevice;
+                        wholeDevice?.ReleaseInterface(0);
                         _device.Close();
                     }
                     _device = null;
